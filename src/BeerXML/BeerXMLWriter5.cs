@@ -626,7 +626,7 @@ namespace Brewing.Transforms
         public string LookUpYeastMeduim(Yeast value)
         {
             string strRtn = "";
-            switch (value.Type)
+            switch (value.Medium)
             {
                 case 0:
                     strRtn = "Dry";
@@ -647,7 +647,7 @@ namespace Brewing.Transforms
         public string LookUpYeastFlocculation(Yeast value)
         {
             string strRtn = "";
-            switch (value.Type)
+            switch (value.Flocculation)
             {
                 case 0:
                     strRtn = "High";

@@ -58,7 +58,7 @@ namespace Brewing.Transforms.RecToXML
             string errorMsg = "Unhandled Exception:\n\n" + ex.Message + "\n\n" + ex.GetType() + "\n\nStack Trace:\n" + ex.StackTrace + "\n\n";
 
             
-            StreamWriter sw = System.IO.File.AppendText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\ErrorLog.log");
+            StreamWriter sw = System.IO.File.AppendText(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ErrorLog.log"));
             sw.WriteLine(errorMsg);
             sw.Flush();
             sw.Close();
@@ -177,7 +177,7 @@ namespace Brewing.Transforms.RecToXML
             br.Close();
 
             BeerXMLWriter bXMLWriter = new BeerXMLWriter();
-            string newFileName = outputDirectory + "\\" + Path.GetFileNameWithoutExtension(fileToConvert.FullName) + fileSuffix + ".xml";
+            string newFileName = Path.Combine(outputDirectory, Path.GetFileNameWithoutExtension(fileToConvert.FullName) + fileSuffix + ".xml");
 
             bXMLWriter.WriteBeerXMLFile(promashFile, newFileName);
         }
