@@ -105,6 +105,7 @@ namespace Brewing.CommandLineParser
 				{
 					field = FindField( fields, null, true );
 					value = argument;
+					flag = "";
 				}
 
 				ArgumentAttribute attribute = (ArgumentAttribute)Attribute.GetCustomAttribute( field, typeof( ArgumentAttribute ) );
