@@ -166,11 +166,7 @@ namespace Brewing.CommandLineParser
 				{
 					continue;
 				}
-				string name = "/" + field.Name + ( field.FieldType == typeof( bool ) ? "[+|-]" : ":<string>" );
-				if ( attribute is DefaultArgumentAttribute )
-				{
-					name = "<" + field.Name + ">";
-				}
+				string name = attribute is DefaultArgumentAttribute ? "<" + field.Name + ">" : "/" + field.Name + ( field.FieldType == typeof( bool ) ? "[+|-]" : ":<string>" );
 				usage.Append( Environment.NewLine + "    " + name + "  " + attribute.HelpText );
 			}
 			return usage.ToString();

@@ -19,22 +19,30 @@ namespace Brewing.Tests
         private static readonly string ProgramFolder = Path.GetDirectoryName(typeof(ConsoleInterface).Assembly.Location);
 
         /// <summary>
-        /// Runs the program's entry point and returns what it printed
+        /// Runs the action and returns what it printed
         /// </summary>
-        internal static string RunMain(params string[] args)
+        internal static string Printed(Action run)
         {
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
             try
             {
-                typeof(ConsoleInterface).Assembly.EntryPoint.Invoke(null, new object[] { args });
+                run();
             }
             finally
             {
                 Console.SetOut(console);
             }
             return output.ToString();
+        }
+
+        /// <summary>
+        /// Runs the program's entry point and returns what it printed
+        /// </summary>
+        private static string RunMain(params string[] args)
+        {
+            return Printed(() => typeof(ConsoleInterface).Assembly.EntryPoint.Invoke(null, new object[] { args }));
         }
 
         /// <summary>

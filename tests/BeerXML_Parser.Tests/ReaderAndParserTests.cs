@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -63,18 +62,9 @@ namespace Brewing.Tests
 
         private static bool Parse(CommandLineArgs switches, out string printed, params string[] args)
         {
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                return Parser.ParseArgumentsWithUsage(args, switches);
-            }
-            finally
-            {
-                Console.SetOut(console);
-                printed = output.ToString();
-            }
+            bool parsed = false;
+            printed = JobTests.Printed(() => parsed = Parser.ParseArgumentsWithUsage(args, switches));
+            return parsed;
         }
 
         [Fact]
