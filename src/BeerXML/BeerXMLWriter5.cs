@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -95,6 +96,7 @@ namespace Brewing.Transforms
                 xWriter.WriteElementStringFullEnd("VERSION", "1");
                 xWriter.WriteElementStringFullEnd("TYPE", LookUpMiscType(proMashRecipe.MiscIngredients[i]));
                 xWriter.WriteElementStringFullEnd("USE", LookUpMiscLocation(proMashRecipe.MiscIngredients[i]));
+                xWriter.WriteElementStringFullEnd("AMOUNT", proMashRecipe.MiscIngredients[i].Amount);
                 if(proMashRecipe.MiscIngredients[i].MeasurementUnits < 3 )
                 {
                     xWriter.WriteElementStringFullEnd("AMOUNT_IS_WEIGHT", "TRUE");        
@@ -163,7 +165,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("VERSION", "1");
                     xWriter.WriteElementStringFullEnd("TYPE", LookUpMashStepType(proMashRecipe.Mash.steps[i]));
                     xWriter.WriteElementStringFullEnd("INFUSE_AMOUNT", proMashRecipe.Mash.steps[i].InfuseAmount);
-                    if (proMashRecipe.Mash.steps[i].Type == 3)
+                    if (proMashRecipe.Mash.steps[i].Type == 2)
                     {
                         xWriter.WriteElementStringFullEnd("DECOCTION_AMT", proMashRecipe.Mash.steps[i].InfuseRatio);
                     }
@@ -357,12 +359,12 @@ namespace Brewing.Transforms
 
         public string ConvertToLiters(float v)
         {
-            return Convert.ToString(v * 3.7854);
+            return Convert.ToString(v * 3.7854, CultureInfo.InvariantCulture);
         }
 
         public string MultiplyBy100(float v)
         {
-            return Convert.ToString(v * 100);
+            return Convert.ToString(v * 100, CultureInfo.InvariantCulture);
         }
 
         public string LookUpHeaderType(Header value)
@@ -791,15 +793,15 @@ namespace Brewing.Transforms
 
         public void WriteElementStringFullEnd(string nodeName, int nodeValue)
         {
-            this.WriteElementStringFullEnd(nodeName, String.Format("{0:F2}", nodeValue));
+            this.WriteElementStringFullEnd(nodeName, String.Format(CultureInfo.InvariantCulture, "{0:F2}", nodeValue));
         }
         public void WriteElementStringFullEnd(string nodeName, float nodeValue)
         {
-            this.WriteElementStringFullEnd(nodeName, String.Format("{0:F4}", nodeValue));
+            this.WriteElementStringFullEnd(nodeName, String.Format(CultureInfo.InvariantCulture, "{0:F4}", nodeValue));
         }
         public void WriteElementStringFullEnd(string nodeName, double nodeValue)
         {
-            this.WriteElementStringFullEnd(nodeName, String.Format("{0:F4}", nodeValue));
+            this.WriteElementStringFullEnd(nodeName, String.Format(CultureInfo.InvariantCulture, "{0:F4}", nodeValue));
         }
 
         public void WriteElementStringFullEnd(string localName, string value)

@@ -94,18 +94,18 @@ namespace Brewing.CommandLineParser
 						name = name.Substring( 0, name.Length - 1 );
 					}
 					field = FindField( fields, name, false );
-					if ( field == null && argument.StartsWith( "-" ) )
-					{
-						reporter( "Unrecognized command line argument '" + argument + "'" );
-						parsed = false;
-						continue;
-					}
 				}
-				if ( field == null )
+				if ( field == null && !argument.StartsWith( "-" ) )
 				{
 					field = FindField( fields, null, true );
 					value = argument;
 					flag = "";
+				}
+				if ( field == null )
+				{
+					reporter( "Unrecognized command line argument '" + argument + "'" );
+					parsed = false;
+					continue;
 				}
 
 				ArgumentAttribute attribute = (ArgumentAttribute)Attribute.GetCustomAttribute( field, typeof( ArgumentAttribute ) );
@@ -128,6 +128,16 @@ namespace Brewing.CommandLineParser
 					parsed = false;
 				}
 				seen.Add( field );
+			}
+
+			foreach ( FieldInfo field in fields )
+			{
+				ArgumentAttribute attribute = (ArgumentAttribute)Attribute.GetCustomAttribute( field, typeof( ArgumentAttribute ) );
+				if ( attribute != null && ( attribute.Type & ArgumentType.Required ) != 0 && !seen.Contains( field ) )
+				{
+					reporter( "Missing required argument '" + field.Name + "'" );
+					parsed = false;
+				}
 			}
 
 			if ( !parsed )

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Xunit;
 
@@ -73,9 +75,19 @@ namespace Brewing.Tests
         {
             string folder = CopySamples("pale-ale.rec");
             string output = Path.Combine(folder, "out");
-            Directory.CreateDirectory(output);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator = ",";
 
-            string printed = RunMain(Path.Combine(folder, "pale-ale.rec"), "/suffix:_x", "/output:" + output);
+            string printed;
+            try
+            {
+                printed = RunMain(Path.Combine(folder, "pale-ale.rec"), "/suffix:_x", "/output:" + output);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Contains("Processing in Single File Mode", printed);
             XElement recipe = XDocument.Load(Path.Combine(output, "pale-ale_x.xml")).Root.Element("RECIPE");
@@ -96,6 +108,7 @@ namespace Brewing.Tests
             Assert.Equal(new[] { "4.0823", "0.4536" }, recipe.Element("FERMENTABLES").Elements("FERMENTABLE").Select(f => Value(f, "AMOUNT")));
             Assert.Equal(new[] { "Yes", "No" }, recipe.Element("FERMENTABLES").Elements("FERMENTABLE").Select(f => Value(f, "RECOMMENDED_MASH")));
             Assert.Equal("Fining", Value(recipe, "MISCS/MISC/TYPE"));
+            Assert.Equal("1.0000", Value(recipe, "MISCS/MISC/AMOUNT"));
             Assert.Equal("Clarity", Value(recipe, "MISCS/MISC/USE_FOR"));
             Assert.Equal("Wyeast", Value(recipe, "YEASTS/YEAST/LABORATORY"));
             Assert.Equal("Liquid", Value(recipe, "YEASTS/YEAST/FORM"));
@@ -195,6 +208,9 @@ namespace Brewing.Tests
         public void WriteMash_ListedStepsSimpleRestsOrNoneForAnExtract()
         {
             string folder = CopySamples("stepped.rec", "pale-ale.rec", "extract.rec");
+            byte[] decoction = System.IO.File.ReadAllBytes(Path.Combine(folder, "stepped.rec"));
+            decoction[Encoding.ASCII.GetString(decoction).IndexOf("Sacc Rest") + 255] = 2;
+            System.IO.File.WriteAllBytes(Path.Combine(folder, "decoction.rec"), decoction);
             new ConsoleInterface().RunCommandLineExternal(folder, null, null, false);
 
             XElement stepped = XDocument.Load(Path.Combine(folder, "stepped.xml")).Root.Element("RECIPE").Element("MASH");
@@ -209,6 +225,9 @@ namespace Brewing.Tests
             Assert.Equal("20.00", Value(stepped, "GRAIN_TEMP"));
             XElement[] hops = stepped.Parent.Element("HOPS").Elements("HOP").ToArray();
             Assert.Equal(new[] { "-3.00", "Dry Hop" }, new[] { Value(hops[1], "TIME"), Value(hops[1], "USE") });
+
+            XElement decocted = XDocument.Load(Path.Combine(folder, "decoction.xml")).Root.Element("RECIPE").Element("MASH").Element("MASH_STEPS").Elements().Last();
+            Assert.Equal(new[] { "Decoction", "0.0000" }, new[] { Value(decocted, "TYPE"), Value(decocted, "DECOCTION_AMT") });
 
             XElement simple = XDocument.Load(Path.Combine(folder, "pale-ale.xml")).Root.Element("RECIPE").Element("MASH");
             Assert.Equal(new[] { "Protien Rest", "Saccharification Rest", "Mash Out" }, simple.Element("MASH_STEPS").Elements("MASH_STEP").Select(s => Value(s, "NAME")));

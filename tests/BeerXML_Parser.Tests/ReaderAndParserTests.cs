@@ -60,7 +60,13 @@ namespace Brewing.Tests
             Assert.Equal("A", letter.RemoveEscape());
         }
 
-        private static bool Parse(CommandLineArgs switches, out string printed, params string[] args)
+        private class NameOnly
+        {
+            [Argument(ArgumentType.Required, HelpText = "Needed")]
+            public string name;
+        }
+
+        private static bool Parse(object switches, out string printed, params string[] args)
         {
             bool parsed = false;
             printed = JobTests.Printed(() => parsed = Parser.ParseArgumentsWithUsage(args, switches));
@@ -102,6 +108,12 @@ namespace Brewing.Tests
                 string printed;
                 Assert.False(Parse(new CommandLineArgs(), out printed, line));
                 Assert.Contains("/processSessions[+|-]  Would you like to convert the brewing session files as well as the recipes.", printed);
+            }
+            foreach (string[] line in new[] { new[] { "/name:x", "beer.rec" }, new string[0] })
+            {
+                string printed;
+                Assert.False(Parse(new NameOnly(), out printed, line));
+                Assert.Contains("/name:<string>  Needed", printed);
             }
         }
     }

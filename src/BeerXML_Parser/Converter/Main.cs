@@ -98,6 +98,7 @@ namespace Brewing.Transforms.RecToXML
                 Console.WriteLine("Converting {0}", checkFileSystemObj.Name);
 
                 SetConversionValues(ref cmdArgs, checkFileSystemObj.DirectoryName);
+                Directory.CreateDirectory(cmdArgs.output);
 
                 ProcessFile(checkFileSystemObj, cmdArgs.output, cmdArgs.suffix);
             }
