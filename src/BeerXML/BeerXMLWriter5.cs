@@ -175,8 +175,8 @@ namespace Brewing.Transforms
                     }
                     xWriter.WriteElementStringFullEnd("INFUSE_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.steps[i].InfuseTemp));
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.steps[i].StartTemp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", HandleOutOfRangeTemperatures(proMashRecipe.Mash.steps[i].RestTime));
-                    xWriter.WriteElementStringFullEnd("RAMP_TIME", HandleOutOfRangeTemperatures(proMashRecipe.Mash.steps[i].StepTime));
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.steps[i].RestTime);
+                    xWriter.WriteElementStringFullEnd("RAMP_TIME", proMashRecipe.Mash.steps[i].StepTime);
                     xWriter.WriteElementStringFullEnd("END_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.steps[i].StopTemp));
                     xWriter.WriteEndElement();
                 }
@@ -741,7 +741,7 @@ namespace Brewing.Transforms
 
         public double ConvertFtoC(int valueToConvert)
         {
-            return (((valueToConvert - 32) * 5) / 9);
+            return (((valueToConvert - 32) * 5) / 9.0);
         }
 
         /// <summary>

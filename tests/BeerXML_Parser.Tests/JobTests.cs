@@ -209,7 +209,9 @@ namespace Brewing.Tests
         {
             string folder = CopySamples("stepped.rec", "pale-ale.rec", "extract.rec");
             byte[] decoction = System.IO.File.ReadAllBytes(Path.Combine(folder, "stepped.rec"));
-            decoction[Encoding.ASCII.GetString(decoction).IndexOf("Sacc Rest") + 255] = 2;
+            int sacc = Encoding.ASCII.GetString(decoction).IndexOf("Sacc Rest");
+            decoction[sacc + 255] = 2;
+            decoction[sacc + 268] = 120;
             System.IO.File.WriteAllBytes(Path.Combine(folder, "decoction.rec"), decoction);
             new ConsoleInterface().RunCommandLineExternal(folder, null, null, false);
 
@@ -220,18 +222,18 @@ namespace Brewing.Tests
             Assert.Equal(new[] { "Infusion", "Temperature" }, steps.Select(s => Value(s, "TYPE")));
             Assert.Equal("1.2500", Value(steps[0], "WATER_GRAIN_RATIO"));
             Assert.Equal("55.00", Value(steps[0], "INFUSE_TEMP"));
-            Assert.Equal("67.00", Value(steps[1], "STEP_TEMP"));
-            Assert.Equal("66.00", Value(steps[1], "END_TEMP"));
+            Assert.Equal("68.00", Value(steps[1], "STEP_TEMP"));
+            Assert.Equal("67.00", Value(steps[1], "END_TEMP"));
             Assert.Equal("20.00", Value(stepped, "GRAIN_TEMP"));
             XElement[] hops = stepped.Parent.Element("HOPS").Elements("HOP").ToArray();
             Assert.Equal(new[] { "-3.00", "Dry Hop" }, new[] { Value(hops[1], "TIME"), Value(hops[1], "USE") });
 
             XElement decocted = XDocument.Load(Path.Combine(folder, "decoction.xml")).Root.Element("RECIPE").Element("MASH").Element("MASH_STEPS").Elements().Last();
-            Assert.Equal(new[] { "Decoction", "0.0000" }, new[] { Value(decocted, "TYPE"), Value(decocted, "DECOCTION_AMT") });
+            Assert.Equal(new[] { "Decoction", "0.0000", "120.00" }, new[] { Value(decocted, "TYPE"), Value(decocted, "DECOCTION_AMT"), Value(decocted, "STEP_TIME") });
 
             XElement simple = XDocument.Load(Path.Combine(folder, "pale-ale.xml")).Root.Element("RECIPE").Element("MASH");
             Assert.Equal(new[] { "Protien Rest", "Saccharification Rest", "Mash Out" }, simple.Element("MASH_STEPS").Elements("MASH_STEP").Select(s => Value(s, "NAME")));
-            Assert.Equal(new[] { "50.00", "66.00", "75.00" }, simple.Element("MASH_STEPS").Elements("MASH_STEP").Select(s => Value(s, "STEP_TEMP")));
+            Assert.Equal(new[] { "50.00", "67.00", "76.00" }, simple.Element("MASH_STEPS").Elements("MASH_STEP").Select(s => Value(s, "STEP_TEMP")));
 
             XElement extract = XDocument.Load(Path.Combine(folder, "extract.xml")).Root.Element("RECIPE").Element("MASH");
             Assert.Empty(extract.Element("MASH_STEPS").Elements());
