@@ -209,6 +209,7 @@ namespace Brewing.Tests
         {
             string folder = CopySamples("stepped.rec", "pale-ale.rec", "extract.rec");
             byte[] decoction = System.IO.File.ReadAllBytes(Path.Combine(folder, "stepped.rec"));
+            // the step's Type byte follows its 255-byte name, and RestTime follows Type and three int temperatures
             int sacc = Encoding.ASCII.GetString(decoction).IndexOf("Sacc Rest");
             decoction[sacc + 255] = 2;
             decoction[sacc + 268] = 120;
