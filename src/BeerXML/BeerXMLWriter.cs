@@ -115,7 +115,7 @@ namespace Brewing.Transforms
             xWriter.WriteElementStringFullEnd("NAME", proMashRecipe.Yeast.Name.ToString());
             xWriter.WriteElementStringFullEnd("VERSION", "1");
             xWriter.WriteElementStringFullEnd("TYPE", LookUpYeastType(proMashRecipe.Yeast));
-            xWriter.WriteElementStringFullEnd("FORM", LookUpYeastMeduim(proMashRecipe.Yeast));
+            xWriter.WriteElementStringFullEnd("FORM", LookUpYeastMedium(proMashRecipe.Yeast));
             xWriter.WriteElementStringFullEnd("AMOUNT", "1.0");
             xWriter.WriteElementStringFullEnd("LABORATORY", proMashRecipe.Yeast.Lab.ToString());
             xWriter.WriteElementStringFullEnd("PRODUCT_ID", proMashRecipe.Yeast.CatNumber.ToString());
@@ -625,7 +625,7 @@ namespace Brewing.Transforms
             return strRtn;
         }
 
-        public string LookUpYeastMeduim(Yeast value)
+        public string LookUpYeastMedium(Yeast value)
         {
             string strRtn = "";
             switch (value.Medium)

@@ -139,11 +139,11 @@ namespace Brewing.Transforms.RecToXML
         {
             Fermentable[] fermentableArray = new Fermentable[numberOfFermentables];
             
-            for (int fermenableCounter = 0; fermenableCounter < numberOfFermentables; fermenableCounter++)
+            for (int fermentableCounter = 0; fermentableCounter < numberOfFermentables; fermentableCounter++)
             {
                 Fermentable newFermentable = ReadFermentable(br);
 
-                fermentableArray[fermenableCounter] = newFermentable;
+                fermentableArray[fermentableCounter] = newFermentable;
             }
 
             return fermentableArray;
