@@ -17,7 +17,7 @@ namespace Brewing.Transforms
             xWriter.WriteElementStringFullEnd("NAME", proMashRecipe.Style.SubCatName.ToString());
             xWriter.WriteElementStringFullEnd("CATEGORY", proMashRecipe.Style.CatName.ToString());
             xWriter.WriteElementStringFullEnd("VERSION", "1");
-            xWriter.WriteElementStringFullEnd("CATEGORY_NUMBER", (int)proMashRecipe.Style.CatNumber);
+            xWriter.WriteElementStringFullEnd("CATEGORY_NUMBER", proMashRecipe.Style.CatNumber);
             xWriter.WriteElementStringFullEnd("STYLE_LETTER", proMashRecipe.Style.SubCatLetter.RemoveEscape());
             xWriter.WriteElementStringFullEnd("STYLE_GUIDE", LookUpStyleGuidelines(proMashRecipe.Style));
             xWriter.WriteElementStringFullEnd("TYPE", LookUpStyleCategory(proMashRecipe.Style));
@@ -45,7 +45,7 @@ namespace Brewing.Transforms
                 xWriter.WriteElementStringFullEnd("ALPHA", proMashRecipe.Hops[i].ActualAA);
                 xWriter.WriteElementStringFullEnd("AMOUNT", ConvertOZToKg(proMashRecipe.Hops[i].Ounces));
                 xWriter.WriteElementStringFullEnd("USE", LookUpHopsUse(proMashRecipe.Header.BoilTime, proMashRecipe.Hops[i].BoilTime));
-                xWriter.WriteElementStringFullEnd("TIME", (int)proMashRecipe.Hops[i].BoilTime);
+                xWriter.WriteElementStringFullEnd("TIME", proMashRecipe.Hops[i].BoilTime);
                 xWriter.WriteElementStringFullEnd("NOTES", proMashRecipe.Hops[i].Notes.ToString());
                 xWriter.WriteElementStringFullEnd("TYPE", LookUpHopType(proMashRecipe.Hops[i]));
                 xWriter.WriteElementStringFullEnd("FORM", LookUpHopForm(proMashRecipe.Hops[i]));
@@ -122,7 +122,7 @@ namespace Brewing.Transforms
             xWriter.WriteElementStringFullEnd("MIN_TEMP", proMashRecipe.Yeast.Temp);
             xWriter.WriteElementStringFullEnd("MAX_TEMP", proMashRecipe.Yeast.Temp);
             xWriter.WriteElementStringFullEnd("FLOCCULATION", LookUpYeastFlocculation(proMashRecipe.Yeast));
-            xWriter.WriteElementStringFullEnd("ATTENUATION", ((float)((proMashRecipe.Yeast.AttenHigh + proMashRecipe.Yeast.AttenLow) / 2)));
+            xWriter.WriteElementStringFullEnd("ATTENUATION", (proMashRecipe.Yeast.AttenHigh + proMashRecipe.Yeast.AttenLow) / 2);
             xWriter.WriteElementStringFullEnd("NOTES", proMashRecipe.Yeast.Comments.ToString());
             xWriter.WriteEndElement();
             xWriter.WriteEndElement();
@@ -198,7 +198,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("VERSION", "1");
                     xWriter.WriteElementStringFullEnd("TYPE", "Infusion");
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.acid_rest_temp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", (float)proMashRecipe.Mash.acid_rest_time);
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.acid_rest_time);
                     xWriter.WriteEndElement();
                 }
                 if (proMashRecipe.Mash.protein_rest_temp != 0)
@@ -210,7 +210,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("VERSION", "1");
                     xWriter.WriteElementStringFullEnd("TYPE", "Infusion");
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.protein_rest_temp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", (float)proMashRecipe.Mash.protein_rest_time);
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.protein_rest_time);
                     xWriter.WriteEndElement();
                 }
                 if (proMashRecipe.Mash.intermediate_rest_temp != 0)
@@ -223,7 +223,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("TYPE", "Infusion");
 
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.intermediate_rest_temp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", (float)proMashRecipe.Mash.intermediate_rest_time);
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.intermediate_rest_time);
                     xWriter.WriteEndElement();
 
                 }
@@ -236,7 +236,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("TYPE", "Infusion");
 
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.saccharification_rest_temp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", (float)proMashRecipe.Mash.saccharification_rest_time);
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.saccharification_rest_time);
                     xWriter.WriteElementStringFullEnd("INFUSE_AMOUNT", proMashRecipe.Mash.mash_in_qt);
                     xWriter.WriteEndElement();
 
@@ -249,7 +249,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("VERSION", "1");
                     xWriter.WriteElementStringFullEnd("TYPE", "Infusion");
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.mash_out_rest_temp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", (float)proMashRecipe.Mash.mash_out_rest_time_min);
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.mash_out_rest_time_min);
                     xWriter.WriteEndElement();
 
                 }
@@ -261,7 +261,7 @@ namespace Brewing.Transforms
                     xWriter.WriteElementStringFullEnd("VERSION", "1");
                     xWriter.WriteElementStringFullEnd("TYPE", "Infusion");
                     xWriter.WriteElementStringFullEnd("STEP_TEMP", HandleOutOfRangeTemperatures(proMashRecipe.Mash.sparge_temp));
-                    xWriter.WriteElementStringFullEnd("STEP_TIME", (float)proMashRecipe.Mash.sparge_time);
+                    xWriter.WriteElementStringFullEnd("STEP_TIME", proMashRecipe.Mash.sparge_time);
                     xWriter.WriteEndElement();
 
                 }

@@ -92,9 +92,7 @@ namespace Brewing.Transforms.RecToXML
 
             for (int hopCounter = 0; hopCounter < numberOfHops; hopCounter++)
             {
-                Hop newHop = ReadHop(br);
-
-                hopArray[hopCounter] = newHop;
+                hopArray[hopCounter] = ReadHop(br);
             }
 
             return hopArray;
@@ -141,9 +139,7 @@ namespace Brewing.Transforms.RecToXML
             
             for (int fermentableCounter = 0; fermentableCounter < numberOfFermentables; fermentableCounter++)
             {
-                Fermentable newFermentable = ReadFermentable(br);
-
-                fermentableArray[fermentableCounter] = newFermentable;
+                fermentableArray[fermentableCounter] = ReadFermentable(br);
             }
 
             return fermentableArray;
@@ -189,9 +185,7 @@ namespace Brewing.Transforms.RecToXML
 
             for (int miscIngredientCounter = 0; miscIngredientCounter < numberOfMiscIngredients; miscIngredientCounter++)
             {
-                MiscIngredient newMiscIngredient = ReadMiscIngredient(br);
-
-                miscIngredientArray[miscIngredientCounter] = newMiscIngredient;
+                miscIngredientArray[miscIngredientCounter] = ReadMiscIngredient(br);
             }
 
             return miscIngredientArray;

@@ -60,8 +60,7 @@ namespace Brewing.Transforms.RecToXML
         {
             System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
 
-            string constructedString = encoding.GetString(characters);
-            return constructedString;
+            return encoding.GetString(characters);
         }
     }
 }
