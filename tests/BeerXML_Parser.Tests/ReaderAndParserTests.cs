@@ -12,7 +12,7 @@ namespace Brewing.Tests
         [Fact]
         public void ReadProMash_ReadsEveryRecordOfARecipe()
         {
-            string folder = JobTests.CopySamples("pale-ale.rec");
+            string folder = ConverterTests.CopySamples("pale-ale.rec");
             Brewing.FileLayout.Promash.File recipe;
             using (MyBinReader br = new MyBinReader(System.IO.File.OpenRead(Path.Combine(folder, "pale-ale.rec"))))
             {
@@ -69,7 +69,7 @@ namespace Brewing.Tests
         private static bool Parse(object switches, out string printed, params string[] args)
         {
             bool parsed = false;
-            printed = JobTests.Printed(() => parsed = Parser.ParseArgumentsWithUsage(args, switches));
+            printed = ConverterTests.Printed(() => parsed = Parser.ParseArgumentsWithUsage(args, switches));
             return parsed;
         }
 

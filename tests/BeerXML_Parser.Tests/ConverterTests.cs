@@ -14,9 +14,9 @@ using Brewing.Transforms.RecToXML;
 namespace Brewing.Tests
 {
     /// <summary>
-    /// The jobs of the program, started as a user or another program starts them
+    /// The converter, started as a user or another program starts it
     /// </summary>
-    public class JobTests
+    public class ConverterTests
     {
         private static readonly string ProgramFolder = Path.GetDirectoryName(typeof(ConsoleInterface).Assembly.Location);
 
@@ -71,7 +71,7 @@ namespace Brewing.Tests
         }
 
         [Fact]
-        public void J1_ConvertsOneRecipeIntoTheOutputFolder()
+        public void ConvertsOneRecipeIntoTheOutputFolder()
         {
             string folder = CopySamples("pale-ale.rec");
             string output = Path.Combine(folder, "out");
@@ -120,7 +120,7 @@ namespace Brewing.Tests
         }
 
         [Fact]
-        public void J2_J3_ConvertsAFolderIntoANewOutputFolder_SessionsOnlyWhenAsked()
+        public void ConvertsAFolderIntoANewOutputFolder_SessionsOnlyWhenAsked()
         {
             string folder = CopySamples("pale-ale.rec", "stepped.rec", "extract.rec", "pale-ale.brw");
             string output = Path.Combine(folder, "out");
@@ -135,7 +135,7 @@ namespace Brewing.Tests
         }
 
         [Fact]
-        public void J4_WithoutAFileConvertsTheRecipesInTheProgramFolder()
+        public void WithoutAFileConvertsTheRecipesInTheProgramFolder()
         {
             string recipe = Path.Combine(ProgramFolder, "pale-ale.rec");
             string converted = Path.Combine(ProgramFolder, "pale-ale.xml");
@@ -153,7 +153,7 @@ namespace Brewing.Tests
         }
 
         [Fact]
-        public void J5_J6_AWrongPathOrABadCommandLineConvertsNothing()
+        public void AWrongPathOrABadCommandLineConvertsNothing()
         {
             string folder = CopySamples("pale-ale.rec");
             string output = Path.Combine(folder, "out");
@@ -168,7 +168,7 @@ namespace Brewing.Tests
         }
 
         [Fact]
-        public void J7_ADamagedFileIsLoggedInTheProgramFolder()
+        public void ADamagedFileIsLoggedInTheProgramFolder()
         {
             string log = Path.Combine(ProgramFolder, "ErrorLog.log");
             System.IO.File.Delete(log);
@@ -191,7 +191,7 @@ namespace Brewing.Tests
         }
 
         [Fact]
-        public void J8_AnotherProgramConvertsAFolderOrOneFile()
+        public void AnotherProgramConvertsAFolderOrOneFile()
         {
             string folder = CopySamples("pale-ale.rec", "pale-ale.brw");
             string output = Path.Combine(folder, "out");
